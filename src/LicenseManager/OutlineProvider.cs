@@ -1,0 +1,22 @@
+/*
+ * Puts ".%d" in front of a path's extension, or adds it at the end if there is none: "app.log"
+ * becomes "app.%d.log" and "app" becomes "app.%d".
+ */
+using System.IO;
+
+namespace LicenseManager
+{
+    static class OutlineProvider
+    {
+        public static string SelectQueue(this string str)
+        {
+            if (Path.HasExtension(str))
+            {
+                int length = str.IndexOf(Path.GetExtension(str));
+                return str.Insert(length, ".%d");
+            }
+            return str + ".%d";
+
+        }
+    }
+}
