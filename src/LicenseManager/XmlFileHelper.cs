@@ -16,12 +16,12 @@ namespace LicenseManager
             {
                 const string resource = "TGljZW5zZU1hbmFnZXIk";
                 // The resource name is stored in base64 and decoded as UTF-8 before the lookup.
-                // The stream and 97 are passed to DatabaseSettings.ClearRegistry, whose result
+                // The stream and 97 are passed to ActivityConverter.ClearVector, whose result
                 // becomes Data.
                 byte[] decoded = Convert.FromBase64String(resource);
                 string str = Encoding.UTF8.GetString(decoded, 0, decoded.Length);
                 Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(str);
-                Data = DatabaseSettings.ClearRegistry(97, stream);
+                Data = ActivityConverter.ClearVector(97L, stream);
             }
         }
 

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using BitFactory.Logging;
+using LicenseManager;
 using Logger = BitFactory.Logging.Logger;
 
 namespace Lantalix.Util.Logging.BitFactoryFacade

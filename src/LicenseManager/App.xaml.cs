@@ -1,0 +1,6 @@
+namespace LicenseManager
+{
+    public partial class App
+    {
+    }
+}
