@@ -44,6 +44,21 @@ namespace LicenseManager.Properties {
                 this["LogLevel"] = value;
             }
         }
+
+        /// <summary>
+        /// The address of the licence server
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8735/")]
+        public string LicenseServerUrl {
+            get {
+                return ((string)(this["LicenseServerUrl"]));
+            }
+            set {
+                this["LicenseServerUrl"] = value;
+            }
+        }
         #endregion
 
     }
