@@ -492,7 +492,7 @@ namespace LicenseManager
                 sb.AppendLine(licencekey.Key);
                 foreach (var auth in licencekey.Authentications)
                 {
-                    sb.AppendFormat("    Status = {0}, Computer = {1}", auth.Status == AuthStatus.VALID ? "VALID" : "NOT_VALID", auth.Computer);
+                    sb.AppendFormat("    Status = {0}, Computer = {1}", auth.Status == AuthenticationStatus.Active ? "VALID" : "NOT_VALID", auth.Computer);
                     sb.AppendLine();
                 }
                 sb.AppendLine();

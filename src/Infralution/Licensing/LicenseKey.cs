@@ -41,7 +41,7 @@ namespace Infralution.Licensing
                 int count = 0;
                 foreach (var a in Authentications)
                 {
-                    if (a.Status == AuthenticationStatus.Ok)
+                    if (a.Status == AuthenticationStatus.Active)
                         count++;
                 }
                 return string.Format("{0} / {1}", count, MaxAuthentications);

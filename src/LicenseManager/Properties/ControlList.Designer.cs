@@ -1,4 +1,4 @@
-namespace LicenseManager.Properties {
+namespace LicenseManager {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
