@@ -91,7 +91,7 @@ namespace Infralution.Licensing
             writer.WriteElementString("Status", Status.ToString());
             writer.WriteElementString("ApplicationData", ApplicationData ?? "");
             if ( FirstDate.HasValue )
-                writer.WriteElementString("FirstDate", FirstDate.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+                writer.WriteElementString("FirstDate", FirstDate.Value.ToString("u"));
             writer.WriteEndElement();
         }
         #endregion

@@ -191,7 +191,7 @@ namespace Infralution.Licensing
             xmlWriter.WriteElementString("MaxAuthentications", MaxAuthentications.ToString());
             xmlWriter.WriteElementString("ProductName", ProductName ?? "");
             if (ExpiryDate.HasValue)
-                xmlWriter.WriteElementString("ExpiryDate", ExpiryDate.Value.ToString("yyyy-MM-dd HH:mm:ss"));
+                xmlWriter.WriteElementString("ExpiryDate", ExpiryDate.Value.ToString("u"));
             xmlWriter.WriteEndElement();
         }
         #endregion
