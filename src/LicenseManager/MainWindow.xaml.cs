@@ -148,16 +148,16 @@ namespace LicenseManager
                 try
                 {
                     var dirc = new DirectoryInfo(_logDirc);
-                    var files = dirc.GetFiles("*_log.txt");
+                    var files = dirc.GetFiles("*_Log_*.txt");
                     if (files.Length > 0)
                     {
-                        string s = DateTime.Now.ToString("MMyy"), s1 = DateTime.Now.AddMonths(-1).ToString("MMyy");
+                        string s = DateTime.Now.ToString("MM.yyyy"), s1 = DateTime.Now.AddMonths(-1).ToString("MM.yyyy");
 
                         var delfiles = new List<FileInfo>();
 
                         foreach (var file in files)
                         {
-                            var fInfo = file.Name.Substring(file.Name.Length - 10, 4);
+                            var fInfo = file.Name.Substring(file.Name.Length - 11, 7);
                             if (fInfo != s && fInfo != s1)
                                 delfiles.Add(file);
                         }
