@@ -108,12 +108,14 @@ namespace LicenseManager
         {
             if (_shouldSave)
             {
-                var result = MessageBox.Show("Save changes to Licence File?", "Save File?", MessageBoxButton.YesNo, MessageBoxImage.Warning);
-                if (result == MessageBoxResult.No)
+                var result = MessageBox.Show("Save changes to Licence File?", "Save File?", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
+                if (result == MessageBoxResult.Cancel)
                 {
                     e.Cancel = true;
                     return;
                 }
+                if (result == MessageBoxResult.Yes)
+                    WriteXmlFile();
             }
 
             DeleteLogFiles();
@@ -179,6 +181,7 @@ namespace LicenseManager
             if (_shouldSave && System.Windows.MessageBox.Show("Save changes to Licence File?", "Save File?",
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
                 return;
+            mnuFileSave_Click(sender, e);
            
             _sourceCollection.Clear();
             //initial and default folder to record last license file/default "C:\ProgramData\ChiLicenses.xml"
@@ -194,6 +197,7 @@ namespace LicenseManager
             if (_shouldSave && System.Windows.MessageBox.Show("Save changes to Licence File?", "Save File?",
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
                 return;
+            mnuFileSave_Click(sender, e);
            
             var folderBrowserDialog1 = new System.Windows.Forms.OpenFileDialog
             {
@@ -253,6 +257,7 @@ namespace LicenseManager
             if (_shouldSave && System.Windows.MessageBox.Show("Save changes to Licence File?", "Save File?",
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
                 return;
+            mnuFileSave_Click(sender, e);
             _sourceCollection.Clear();
             _currentFile = @"GaldaDexs.xml";
              _currentFileIsOpen = false;
@@ -341,7 +346,10 @@ namespace LicenseManager
             if (!_shouldSave ||
                 System.Windows.MessageBox.Show("Save changes to Licence File?", "Save File?",
                     MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+            {
+                mnuFileSave_Click(sender, e);
                 Close();
+            }
         }
 
         private void showDetailsContextMenu_OnClick(object sender, RoutedEventArgs e)
