@@ -52,9 +52,9 @@ namespace LicenseManager
             initialized = true;
             if (closePending)
             {
-               // Hide must run on the UI thread, so the timer thread goes through
-               // Dispatcher.Invoke.
-               this.Dispatcher.Invoke(new System.Action(() =>
+               // Hide must run on the UI thread; the timer thread queues it with
+               // Dispatcher.BeginInvoke, so it never waits there while holding the lock.
+               this.Dispatcher.BeginInvoke(new System.Action(() =>
                     {
                        this.Hide();
                     }));
@@ -74,6 +74,7 @@ namespace LicenseManager
       {
          Owner = owner;
          initialized = false;
+         closePending = false;
          textBlockMessage.Text = message;
          worker = new BackgroundWorker();
          worker.DoWork += new DoWorkEventHandler(workerMethod);
