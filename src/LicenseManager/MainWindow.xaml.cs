@@ -472,9 +472,15 @@ namespace LicenseManager
         {
             var reader = new XmlTextReader(System.IO.Path.Combine(_lastPath, _currentFile));
             reader.DtdProcessing = DtdProcessing.Ignore;
-            var licenses = LicenseMgr.Instance().ReadLicenseData(reader, null);
-             
-            reader.Close();
+            List<Infralution.Licensing.LicenseKey> licenses;
+            try
+            {
+                licenses = LicenseMgr.Instance().ReadLicenseData(reader, null);
+            }
+            finally
+            {
+                reader.Close();
+            }
 
             _sourceCollection.Clear();
             foreach (var license in licenses)
@@ -487,8 +493,14 @@ namespace LicenseManager
         private void WriteXmlFile()
         {
             var writer = new XmlTextWriter(System.IO.Path.Combine(_lastPath, _currentFile), Encoding.UTF8);
-            LicenseMgr.Instance().WriteLicenseData(writer, _sourceCollection.ToList());
-            writer.Close();
+            try
+            {
+                LicenseMgr.Instance().WriteLicenseData(writer, _sourceCollection.ToList());
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
 
         private void GenerateHistoryNotepad(string filename)
@@ -712,8 +724,11 @@ namespace LicenseManager
 
                             WriteHistoryFile(q);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            lblStatus.Height = 50;
+                            lblStatus.Visibility = System.Windows.Visibility.Visible;
+                            lblStatus.Text = ex.Message;
                         }
 
                         break;

@@ -12,7 +12,7 @@ namespace LicenseManager
         {
             if (Path.HasExtension(str))
             {
-                int length = str.IndexOf(Path.GetExtension(str));
+                int length = str.LastIndexOf(Path.GetExtension(str));
                 return str.Insert(length, ".%d");
             }
             return str + ".%d";
