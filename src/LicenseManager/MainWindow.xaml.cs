@@ -82,7 +82,7 @@ namespace LicenseManager
                 ReadXmlFile();
                 ValidateLicenseKeys();
             }
-            SetWindowAsLocked(false);
+            SetShouldSave(false);
         }
         
 
@@ -130,12 +130,12 @@ namespace LicenseManager
 
             if (_useLogging)
             {
-                string[] Catergories = Enum.GetNames(typeof(Category));
-                Dictionary<string, ILogger> CategorizedLoggers;
+                string[] categories = Enum.GetNames(typeof(Category));
+                Dictionary<string, ILogger> loggers;
 
-                BitFactoryLogger.CreateCategorisedLoggers(_logDirc, Catergories, out CategorizedLoggers);
+                BitFactoryLogger.CreateCategorisedLoggers(_logDirc, categories, out loggers);
 
-                LoggerService.SetLogger(new CompositeLogger(CategorizedLoggers));
+                LoggerService.SetLogger(new CompositeLogger(loggers));
 
                 LoggerService.Logger.SetSeverityThreshold(Severity.debug);
                
@@ -153,14 +153,14 @@ namespace LicenseManager
                     var files = dirc.GetFiles("*_Log_*.txt");
                     if (files.Length > 0)
                     {
-                        string s = DateTime.Now.ToString("MM.yyyy"), s1 = DateTime.Now.AddMonths(-1).ToString("MM.yyyy");
+                        string thisMonth = DateTime.Now.ToString("MM.yyyy"), lastMonth = DateTime.Now.AddMonths(-1).ToString("MM.yyyy");
 
                         var delfiles = new List<FileInfo>();
 
                         foreach (var file in files)
                         {
-                            var fInfo = file.Name.Substring(file.Name.Length - 11, 7);
-                            if (fInfo != s && fInfo != s1)
+                            var month = file.Name.Substring(file.Name.Length - 11, 7);
+                            if (month != thisMonth && month != lastMonth)
                                 delfiles.Add(file);
                         }
 
@@ -188,7 +188,7 @@ namespace LicenseManager
             _lastPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\";
             _currentFile = @"GaldaDexs.xml";
             _currentFileIsOpen = false;
-            SetWindowAsLocked(false);
+            SetShouldSave(false);
            
         }
 
@@ -199,22 +199,22 @@ namespace LicenseManager
                 return;
             mnuFileSave_Click(sender, e);
            
-            var folderBrowserDialog1 = new System.Windows.Forms.OpenFileDialog
+            var dlg = new System.Windows.Forms.OpenFileDialog
             {
                 Filter = @"XML-Files |*.xml",
                 FileName = _currentFile,
                 InitialDirectory = _lastPath
             };
             
-            if (folderBrowserDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var fileInfo = new FileInfo(folderBrowserDialog1.FileName);
+                var fileInfo = new FileInfo(dlg.FileName);
                 _currentFile = fileInfo.Name;
                 _lastPath = fileInfo.DirectoryName;
                 Properties.Settings.Default.LastFile = fileInfo.FullName;
                 Properties.Settings.Default.Save();
                 _currentFileIsOpen = true;
-                SetWindowAsLocked(false);
+                SetShouldSave(false);
 
                 ReadXmlFile();
                 ValidateLicenseKeys();  
@@ -226,7 +226,7 @@ namespace LicenseManager
         {
             if (!_shouldSave) return;
             WriteXmlFile();
-            SetWindowAsLocked(false);
+            SetShouldSave(false);
            
         }
 
@@ -248,7 +248,7 @@ namespace LicenseManager
                 Properties.Settings.Default.LastFile = fileInfo.FullName;
                 Properties.Settings.Default.Save();
                 WriteXmlFile();
-                SetWindowAsLocked(false);
+                SetShouldSave(false);
             }
         }
 
@@ -261,7 +261,7 @@ namespace LicenseManager
             _sourceCollection.Clear();
             _currentFile = @"GaldaDexs.xml";
              _currentFileIsOpen = false;
-            SetWindowAsLocked(false);
+            SetShouldSave(false);
            
         }
 
@@ -288,12 +288,12 @@ namespace LicenseManager
                     }
 
                     var newKeys = new List<Infralution.Licensing.LicenseKey>();
-                    foreach (var keyw in keyEntries)
+                    foreach (var keyEntry in keyEntries)
                     {
-                        if (!exKeyEntries.Contains(keyw))
+                        if (!exKeyEntries.Contains(keyEntry))
                         {
                             var lic = new Infralution.Licensing.LicenseKey();
-                            lic.Key = keyw;
+                            lic.Key = keyEntry;
                             lic.ProductName = prodName;
                             newKeys.Add(lic);
                         }
@@ -335,7 +335,7 @@ namespace LicenseManager
                         foreach (var lic in newKeys)
                             _sourceCollection.Add(lic);
 
-                        SetWindowAsLocked(true);
+                        SetShouldSave(true);
                     }
                 }
             }
@@ -386,13 +386,13 @@ namespace LicenseManager
                 if (_pendingWork == PendingWork.None)
                 {
                     _pendingWork = PendingWork.History;
-                    ShowSaveXMLDialog(key);
+                    AsyncRetrieveHistory(key);
 
                 }
             }
         }
 
-        private void ShowSaveXMLDialog(Infralution.Licensing.LicenseKey arg)
+        private void AsyncRetrieveHistory(Infralution.Licensing.LicenseKey arg)
         {
             _lastQuery = arg.Key;
             var dlgProgress = new ProgressDialog();
@@ -418,19 +418,19 @@ namespace LicenseManager
 
             var list = (System.Windows.Controls.ListView)((System.Windows.Controls.ContextMenu)((System.Windows.Controls.MenuItem)sender).Parent).PlacementTarget;
 
-            var proxies = new List<Infralution.Licensing.Authentication>();
+            var auths = new List<Infralution.Licensing.Authentication>();
             foreach (Infralution.Licensing.Authentication a in list.SelectedItems)
             {
                 if (a != null)
                 {
                     if (a.LicenseKey != null)
                     {
-                        proxies.Add(a);
+                        auths.Add(a);
                     }
                 }
             }
 
-            DeactivateAuthentications(proxies);
+            DeactivateAuthentications(auths);
 
              
         }
@@ -453,9 +453,9 @@ namespace LicenseManager
             }
         }
 
-        private void SetWindowAsLocked(bool lock_window)
+        private void SetShouldSave(bool shouldSave)
         {
-            _shouldSave = lock_window;
+            _shouldSave = shouldSave;
             SetTitle();
         }
 
@@ -548,7 +548,7 @@ namespace LicenseManager
                     var res = _sourceCollection.Remove(lic);
                 }
 
-                SetWindowAsLocked(true);
+                SetShouldSave(true);
             }
 
         }
@@ -642,7 +642,7 @@ namespace LicenseManager
                     if (_pendingWork == PendingWork.None)
                     {
                         _sourceCollection.Remove(key);
-                        SetWindowAsLocked(true);  
+                        SetShouldSave(true);  
                     }
                 }
         }
@@ -666,7 +666,7 @@ namespace LicenseManager
                     case PendingWork.Authentications:
                         //authentications
                         var updated = e.Result as List<Infralution.Licensing.LicenseKey>;
-                        if (CheckForMissmatches(_sourceCollection, updated))
+                        if (CheckForMismatches(_sourceCollection, updated))
                         {
                             _sourceCollection.Clear();
                             foreach (var license in updated)
@@ -674,7 +674,7 @@ namespace LicenseManager
                                 _sourceCollection.Add(license);
                             }
 
-                            SetWindowAsLocked(true); 
+                            SetShouldSave(true); 
                         }
                         else
                         {
@@ -750,10 +750,10 @@ namespace LicenseManager
 
         private void WriteHistoryFile(List<AuditEvent> el)
         {
-            var win = new System.Windows.Forms.SaveFileDialog();
-            win.Filter = @"Text-Files |*.txt";
-            win.FileName = string.Format("History-{0}.txt", _lastQuery);
-            if (win.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            var dlg = new System.Windows.Forms.SaveFileDialog();
+            dlg.Filter = @"Text-Files |*.txt";
+            dlg.FileName = string.Format("History-{0}.txt", _lastQuery);
+            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 var sb = new StringBuilder();
                 sb.AppendLine("==============================");
@@ -772,10 +772,10 @@ namespace LicenseManager
                         sb.AppendLine();
                     }
                 }
-                File.WriteAllText(win.FileName, sb.ToString());
+                File.WriteAllText(dlg.FileName, sb.ToString());
                 try
                 {
-                    Process proc = Process.Start(win.FileName);
+                    Process proc = Process.Start(dlg.FileName);
                 }
                 catch
                 { }
@@ -787,7 +787,7 @@ namespace LicenseManager
  
         #region serialisation checks
 
-        private bool CheckForMissmatches(ObservableCollection<Infralution.Licensing.LicenseKey> current, List<Infralution.Licensing.LicenseKey> updated)
+        private bool CheckForMismatches(ObservableCollection<Infralution.Licensing.LicenseKey> current, List<Infralution.Licensing.LicenseKey> updated)
         {
             if (current.Count != updated.Count)
                 return true;
@@ -802,13 +802,13 @@ namespace LicenseManager
 
             foreach (var lickey in initLicenses.Keys)
             {
-                if (!xferLicenses.ContainsKey(lickey) || CheckForMissmatches(initLicenses[lickey], xferLicenses[lickey]))
+                if (!xferLicenses.ContainsKey(lickey) || CheckForMismatches(initLicenses[lickey], xferLicenses[lickey]))
                     return true;
             }
             return false;
         }
 
-        private bool CheckForMissmatches(Infralution.Licensing.LicenseKey initial, Infralution.Licensing.LicenseKey updated)
+        private bool CheckForMismatches(Infralution.Licensing.LicenseKey initial, Infralution.Licensing.LicenseKey updated)
         {
             if (initial.Authentications.Count != updated.Authentications.Count)
                 return true;
@@ -835,13 +835,13 @@ namespace LicenseManager
 
             foreach (var pc in initAuths.Keys)
             {
-                if (!xferAuths.ContainsKey(pc) || CheckForMissmatches(initAuths[pc], xferAuths[pc]))
+                if (!xferAuths.ContainsKey(pc) || CheckForMismatches(initAuths[pc], xferAuths[pc]))
                     return true;
             }
             return false;
         }
 
-        private bool CheckForMissmatches(Infralution.Licensing.Authentication initial, Infralution.Licensing.Authentication updated)
+        private bool CheckForMismatches(Infralution.Licensing.Authentication initial, Infralution.Licensing.Authentication updated)
         {
             if (initial.ApplicationData != updated.ApplicationData)
                 return true;

@@ -77,9 +77,9 @@ namespace Lantalix.Util.Logging.BitFactoryFacade
             {
                 throw new ArgumentNullException(nameof(baseFileName));
             }
-            // File names come from SelectQueue, so "log.txt" rolls over into "log.%d.txt".
+            // File names come from WithRollOverPlaceholder, so "log.txt" rolls over into "log.%d.txt".
             // maxFileSize is passed on without any check.
-            var formatStrat = new RollingFileLogger.RollOverSizeStrategy(baseFileName.SelectQueue(), maxFileSize);
+            var formatStrat = new RollingFileLogger.RollOverSizeStrategy(baseFileName.WithRollOverPlaceholder(), maxFileSize);
             var logger = new BitFactoryLogger(new RollingFileLogger(formatStrat));
             return logger;
         }
@@ -88,7 +88,7 @@ namespace Lantalix.Util.Logging.BitFactoryFacade
         {
             // Rolls over by date using dateFormat, with the same ".%d" insertion into baseFileName
             // as the size-based overload.
-            var filterStrategy = new RollingFileLogger.RollOverDateStrategy(baseFileName.SelectQueue(), dateFormat);
+            var filterStrategy = new RollingFileLogger.RollOverDateStrategy(baseFileName.WithRollOverPlaceholder(), dateFormat);
             var logger = new BitFactoryLogger(new RollingFileLogger(filterStrategy));
             return logger;
         }

@@ -6,9 +6,9 @@ using System.IO;
 
 namespace LicenseManager
 {
-    static class OutlineProvider
+    static class FileNameExtensions
     {
-        public static string SelectQueue(this string str)
+        public static string WithRollOverPlaceholder(this string str)
         {
             if (Path.HasExtension(str))
             {
