@@ -95,7 +95,7 @@ namespace LicenseManager
         {
  
             lvAppDataGrid.ItemsSource = _sourceCollection;
-            CollectionView view = (CollectionView)CollectionViewSource.GetDefaultView(lvAppDataGrid.ItemsSource);
+            var view = CollectionViewSource.GetDefaultView(lvAppDataGrid.ItemsSource);
             PropertyGroupDescription groupDescription = new PropertyGroupDescription("Key");
 
             view.GroupDescriptions.Add(groupDescription);
@@ -317,15 +317,14 @@ namespace LicenseManager
 
                         LoggerService.Logger.Log(Category.CONFIG, "License keys are invalid" + dispKeys, Severity.debug);
 
-                        System.Windows.MessageBoxResult bmr =
-                           System.Windows.MessageBox.Show(
-                              "The following license keys are invalid and will not be added." +
-                              Environment.NewLine + dispKeys, "Invalid Licences", MessageBoxButton.OK,
-                              MessageBoxImage.Error);
+                        System.Windows.MessageBox.Show(
+                           "The following license keys are invalid and will not be added." +
+                           Environment.NewLine + dispKeys, "Invalid Licences", MessageBoxButton.OK,
+                           MessageBoxImage.Error);
 
                         foreach (var lic in badLics)
                         {
-                            var res = newKeys.Remove(lic);
+                            newKeys.Remove(lic);
                         }
 
                     }
@@ -414,8 +413,6 @@ namespace LicenseManager
 
         private void deactivateLicenses_OnClick(object sender, RoutedEventArgs e)
         {
-            var key = (Infralution.Licensing.LicenseKey)((System.Windows.Controls.ContextMenu)((System.Windows.Controls.MenuItem)sender).Parent).DataContext;
-
             var list = (System.Windows.Controls.ListView)((System.Windows.Controls.ContextMenu)((System.Windows.Controls.MenuItem)sender).Parent).PlacementTarget;
 
             var auths = new List<Infralution.Licensing.Authentication>();
@@ -539,13 +536,12 @@ namespace LicenseManager
 
                 LoggerService.Logger.Log(Category.CONFIG, "License keys are invalid" + dispKeys, Severity.debug);
 
-                System.Windows.MessageBoxResult bmr =
-                    System.Windows.MessageBox.Show(
-                        "The following license keys are invalid and will not be added." + Environment.NewLine + dispKeys, "Invalid Licences",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
+                System.Windows.MessageBox.Show(
+                    "The following license keys are invalid and will not be added." + Environment.NewLine + dispKeys, "Invalid Licences",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
                 foreach (var lic in badLics)
                 {
-                    var res = _sourceCollection.Remove(lic);
+                    _sourceCollection.Remove(lic);
                 }
 
                 SetShouldSave(true);
@@ -718,11 +714,7 @@ namespace LicenseManager
                         //write events List(AuditEvent)
                         try
                         {
-                            var evententries = e.Result as string;
-                            var List = new List<AuditEvent>();
-                            var q = JsonConvert.DeserializeAnonymousType(evententries, List);
-
-                            WriteHistoryFile(q);
+                            WriteHistoryFile(JsonConvert.DeserializeObject<List<AuditEvent>>(e.Result as string));
                         }
                         catch (Exception ex)
                         {
@@ -775,7 +767,7 @@ namespace LicenseManager
                 File.WriteAllText(dlg.FileName, sb.ToString());
                 try
                 {
-                    Process proc = Process.Start(dlg.FileName);
+                    Process.Start(dlg.FileName);
                 }
                 catch
                 { }

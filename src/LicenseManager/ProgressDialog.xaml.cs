@@ -77,7 +77,7 @@ namespace LicenseManager
          closePending = false;
          textBlockMessage.Text = message;
          worker = new BackgroundWorker();
-         worker.DoWork += new DoWorkEventHandler(workerMethod);
+         worker.DoWork += workerMethod;
          worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnWorkCompleted);
          // The worker starts before the blocking ShowDialog call below, which does not return
          // until the window is hidden.

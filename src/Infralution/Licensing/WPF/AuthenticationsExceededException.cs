@@ -14,7 +14,6 @@ namespace Infralution.Licensing.WPF
     [Serializable()]
     public class AuthenticationsExceededException : ApplicationException
     {
-        // Methods
         public AuthenticationsExceededException()
             : base(LicenseManager.ControlList.AuthenticationsExceededMsg)
         {

@@ -11,7 +11,6 @@ namespace Infralution.Licensing.WPF
     [Serializable()]
     public class DeauthenticationsExceededException : ApplicationException
     {
-        // Methods
         public DeauthenticationsExceededException()
             : base(LicenseManager.ControlList.DeauthenticationsExceededMsg)
         {

@@ -11,7 +11,6 @@ namespace Infralution.Licensing.WPF
     [Serializable()]
     public class LicenseExpiredException : ApplicationException
     {
-        // Methods
         public LicenseExpiredException()
             : base(LicenseManager.ControlList.LicenseExpiredExceptionMsg)
         {

@@ -168,7 +168,7 @@ namespace Lantalix.Util.Logging
             sb.AppendLine();
             // The header is as wide as the title, but at least 20: a 35-character title gives 35
             // asterisks, and a null or short title gives 20.
-            int headlength = Math.Max(Title?.Length ?? "".Length, 20);
+            int headlength = Math.Max(Title?.Length ?? 0, 20);
             sb.AppendLine("".PadRight(headlength, '*'));
             if (!string.IsNullOrEmpty(Title))
                 sb.AppendLine(Title);

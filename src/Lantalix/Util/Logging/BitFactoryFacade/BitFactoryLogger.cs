@@ -65,10 +65,7 @@ namespace Lantalix.Util.Logging.BitFactoryFacade
             {
                 throw new ArgumentNullException(nameof(fileName));
             }
-            FileLogger flogger = new FileLogger(fileName);
-            BitFactoryLogger logger;
-            logger = new BitFactoryLogger(flogger);
-            return logger;
+            return new BitFactoryLogger(new FileLogger(fileName));
         }
 
         public static ILogger CreateRollingFileLogger(string baseFileName, long maxFileSize)
@@ -79,18 +76,16 @@ namespace Lantalix.Util.Logging.BitFactoryFacade
             }
             // File names come from WithRollOverPlaceholder, so "log.txt" rolls over into "log.%d.txt".
             // maxFileSize is passed on without any check.
-            var formatStrat = new RollingFileLogger.RollOverSizeStrategy(baseFileName.WithRollOverPlaceholder(), maxFileSize);
-            var logger = new BitFactoryLogger(new RollingFileLogger(formatStrat));
-            return logger;
+            var strategy = new RollingFileLogger.RollOverSizeStrategy(baseFileName.WithRollOverPlaceholder(), maxFileSize);
+            return new BitFactoryLogger(new RollingFileLogger(strategy));
         }
 
         public static ILogger CreateRollingFileLogger(string baseFileName, string dateFormat)
         {
             // Rolls over by date using dateFormat, with the same ".%d" insertion into baseFileName
             // as the size-based overload.
-            var filterStrategy = new RollingFileLogger.RollOverDateStrategy(baseFileName.WithRollOverPlaceholder(), dateFormat);
-            var logger = new BitFactoryLogger(new RollingFileLogger(filterStrategy));
-            return logger;
+            var strategy = new RollingFileLogger.RollOverDateStrategy(baseFileName.WithRollOverPlaceholder(), dateFormat);
+            return new BitFactoryLogger(new RollingFileLogger(strategy));
         }
 
         public static void CreateCategorisedLoggers(string path, string[] categories, out Dictionary<string, ILogger> loggers)
@@ -134,9 +129,7 @@ namespace Lantalix.Util.Logging.BitFactoryFacade
             {
                 throw new ArgumentNullException(nameof(log));
             }
-            BitFactoryLogger logger;
-            logger = new BitFactoryLogger(new EventLogLogger(log));
-            return logger;
+            return new BitFactoryLogger(new EventLogLogger(log));
         }
 
     }
