@@ -12,8 +12,8 @@ namespace LicenseManager
         {
             if (Path.HasExtension(str))
             {
-                int length = str.LastIndexOf(Path.GetExtension(str));
-                return str.Insert(length, ".%d");
+                int index = str.LastIndexOf(Path.GetExtension(str));
+                return str.Insert(index, ".%d");
             }
             return str + ".%d";
 
